@@ -6,7 +6,6 @@ import signal
 import subprocess
 import time
 from http.cookiejar import CookieJar
-from urllib.error import URLError
 from urllib.parse import urlencode
 from urllib.request import HTTPCookieProcessor, ProxyHandler, build_opener
 
@@ -25,7 +24,7 @@ def site():
             try:
                 build_opener(ProxyHandler({})).open(PAGE, timeout=60)
                 break
-            except URLError:
+            except OSError:
                 assert run.poll() is None
                 time.sleep(2)
         yield
