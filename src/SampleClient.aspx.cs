@@ -118,7 +118,8 @@ namespace OAuthClient
 			client.Headers["Accept"] = "application/json";
 			client.Headers["Content-Type"] = "application/json";
 			client.Headers["Accept-Charset"] = "UTF-8";
-			client.Headers["Authorization"] = "Bearer " + Authorization.AccessToken;
+			if (Authorization != null)
+				client.Headers["Authorization"] = "Bearer " + Authorization.AccessToken;
 			return client;
 		}
 
@@ -171,9 +172,15 @@ namespace OAuthClient
 
 		protected void btRefresh_Click(object sender, EventArgs e)
 		{
+			if (Authorization == null)
+				return;
 			Client.RefreshAuthorization(Authorization, TimeSpan.FromHours(24));
-			TimeSpan timeLeft = Authorization.AccessTokenExpirationUtc.Value - DateTime.UtcNow;
-			this.authorizationLabel.Text = string.Format(CultureInfo.CurrentCulture, "Authorization refreshed !  (access token expires in {0} seconds)", Math.Round(timeLeft.TotalSeconds, 1));
+			this.authorizationLabel.Text = "Authorization refreshed !";
+			if (Authorization.AccessTokenExpirationUtc != null)
+			{
+				TimeSpan timeLeft = Authorization.AccessTokenExpirationUtc.Value - DateTime.UtcNow;
+				this.authorizationLabel.Text += string.Format(CultureInfo.CurrentCulture, "  (access token expires in {0} seconds)", Math.Round(timeLeft.TotalSeconds, 1));
+			}
 		}
 
 		protected void deleteUserByID_Click(object sender, EventArgs e)

@@ -13,7 +13,7 @@ import pytest
 
 PAGE = 'http://localhost:8080/SampleClient.aspx'
 SCOPES = ['RegisteredUsers', 'Groups', 'WeeklyRatePlans']
-os.environ['no_proxy'] = 'localhost'  # the page is reached directly, the provider through its proxy
+os.environ['no_proxy'] = 'localhost'
 
 
 @pytest.fixture(scope='session', autouse=True)
@@ -67,6 +67,9 @@ def test_authorization_shows_tokens_and_granted_scopes():
 
 
 def test_refresh_gives_a_working_new_access_token():
+    browser = Browser()
+    browser.click('btRefresh')
+    assert browser.text('authorizationLabel') == ''
     browser = Browser('Groups')
     token = browser.text('lbToken')
     browser.click('btRefresh')
@@ -103,7 +106,10 @@ def test_groups_and_weekly_rate_plans():
     assert browser.text('lbResult').count('"WeeklyRatePlans ') == 3
 
 
-def test_resource_outside_granted_scopes_is_forbidden():
+def test_api_errors_are_shown():
+    browser = Browser()
+    browser.click('getGroups')
+    assert browser.text('lbResult') == 'Unauthorized'
     browser = Browser('Groups')
     browser.click('getUsers')
     assert browser.text('lbResult') == 'Forbidden'
