@@ -128,7 +128,7 @@ namespace OAuthClient
 			WebClient client = GetWebClient();
 			try
 			{
-				var result = GetWebClient().DownloadString("http://api.sample-provider.example/v1/RegisteredUsers");
+				var result = client.DownloadString("http://api.sample-provider.example/v1/RegisteredUsers");
 				this.lbResult.Text = HttpUtility.HtmlEncode(result);
 			}
 			catch (WebException webex)
@@ -142,7 +142,7 @@ namespace OAuthClient
 			WebClient client = GetWebClient();
 			try
 			{
-				string url = string.Format("http://api.sample-provider.example/v1/RegisteredUsers");
+				string url = "http://api.sample-provider.example/v1/RegisteredUsers";
 				// Do something with the protected resource
 				Random rnd = new Random();
 				string newUser = "{\"FirstName\":\"Test first name\",\"GroupID\":3,\"LastName\":\"Test last name\",\"Login\":\"testlgn" + rnd.Next(10000).ToString() + "\",\"Password\":\"passwoooo\",\"WeeklyRatePlanID\":3}";
@@ -225,7 +225,7 @@ namespace OAuthClient
 			WebClient client = GetWebClient();
 			try
 			{
-				var result = GetWebClient().DownloadString("http://api.sample-provider.example/v1/Groups");
+				var result = client.DownloadString("http://api.sample-provider.example/v1/Groups");
 				this.lbResult.Text = HttpUtility.HtmlEncode(result);
 			}
 			catch (WebException webex)
@@ -239,7 +239,7 @@ namespace OAuthClient
 			WebClient client = GetWebClient();
 			try
 			{
-				var result = GetWebClient().DownloadString("http://api.sample-provider.example/v1/WeeklyRatePlans");
+				var result = client.DownloadString("http://api.sample-provider.example/v1/WeeklyRatePlans");
 				this.lbResult.Text = HttpUtility.HtmlEncode(result);
 			}
 			catch (WebException webex)
